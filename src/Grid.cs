@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 
 namespace IxleLio.Classes
@@ -90,6 +91,11 @@ namespace IxleLio.Classes
         public double DisplayMin = 0;
 
         /// <summary>
+        /// ヘッダの行数
+        /// </summary>
+        private int headerLines = 6;
+
+        /// <summary>
         /// コンスタラクタ
         /// </summary>
         public Grid()
@@ -126,11 +132,11 @@ namespace IxleLio.Classes
                     grid.IsGrassGrid = grid.readGrassHeader(lines);
                 }
 
-                // Both header formats take exactly six lines, so data starts at line 6, or at line
-                // 0 for bare numbers.
+                // GRASS headers take six lines and ESRI headers six, or five without NODATA_value,
+                // so data starts after them, or at line 0 for bare numbers.
                 int i = 0;
                 if (grid.IsEsriGrid || grid.IsGrassGrid)
-                    i = 6;
+                    i = grid.headerLines;
 
                 // The array is indexed [column, row]. For bare files Ncols is the token count of
                 // the first line and Nrows is the count of non-blank lines.
@@ -139,14 +145,16 @@ namespace IxleLio.Classes
                 double? max = null;
                 double? min = null;
 
+                // Blank lines are skipped, so data rows are counted apart from line numbers.
+                int dataRow = 0;
                 for (int row = i; row < lines.Length; row++)
                 {
                     if (lines[row].Trim() == "") continue; // 空行
                     string[] datas = grid.split(lines[row]);
                     for (int col = 0; col < datas.Length; col++)
                     {
-                        double v = double.Parse(datas[col]);
-                        grid.Datas[col, row - i] = v;
+                        double v = double.Parse(datas[col], CultureInfo.InvariantCulture);
+                        grid.Datas[col, dataRow] = v;
                         // Only ESRI grids carry a no-data marker, so only they leave NODATA_value
                         // out of Min and Max. In GRASS and bare files a -9999 cell counts as data.
                         if (grid.IsEsriGrid && grid.NODATA_value == v)
@@ -159,6 +167,7 @@ namespace IxleLio.Classes
                             if (!min.HasValue || (min.HasValue && min.Value > v)) min = v;
                         }
                     }
+                    dataRow++;
                 }
 
                 // If no value was counted (every cell is no-data or there are no data lines), max
@@ -198,6 +207,13 @@ namespace IxleLio.Classes
                 // Keys are compared without regard to case, so "NCOLS" and "ncols" both match.
                 if (datas[0].ToUpper() != heads[i].ToUpper())
                 {
+                    // NODATA_value is optional: without it the header ends here and the default
+                    // -9999 stays.
+                    if (i == 5)
+                    {
+                        this.headerLines = 5;
+                        break;
+                    }
                     this.Ncols = datas.Length;
                     this.Nrows = lines.Where(p => p.Trim() != "").Count();
                     return false;
@@ -211,16 +227,16 @@ namespace IxleLio.Classes
                         this.Nrows = int.Parse(datas[1]);
                         break;
                     case 2:
-                        this.Xllcorner = double.Parse(datas[1]);
+                        this.Xllcorner = double.Parse(datas[1], CultureInfo.InvariantCulture);
                         break;
                     case 3:
-                        this.Yllcorner = double.Parse(datas[1]);
+                        this.Yllcorner = double.Parse(datas[1], CultureInfo.InvariantCulture);
                         break;
                     case 4:
-                        this.Cellsize = double.Parse(datas[1]);
+                        this.Cellsize = double.Parse(datas[1], CultureInfo.InvariantCulture);
                         break;
                     case 5:
-                        this.NODATA_value = double.Parse(datas[1]);
+                        this.NODATA_value = double.Parse(datas[1], CultureInfo.InvariantCulture);
                         break;
                     default: break;
                 }
@@ -260,16 +276,16 @@ namespace IxleLio.Classes
                     case 0:
                         // GRASS gives the extent as edges: north and east are the upper-right
                         // corner, south and west the lower-left.
-                        this.Yrucorner = double.Parse(dats[1]);
+                        this.Yrucorner = double.Parse(dats[1], CultureInfo.InvariantCulture);
                         break;
                     case 1:
-                        this.Yllcorner = double.Parse(dats[1]);
+                        this.Yllcorner = double.Parse(dats[1], CultureInfo.InvariantCulture);
                         break;
                     case 2:
-                        this.Xrucorner = double.Parse(dats[1]);
+                        this.Xrucorner = double.Parse(dats[1], CultureInfo.InvariantCulture);
                         break;
                     case 3:
-                        this.Xllcorner = double.Parse(dats[1]);
+                        this.Xllcorner = double.Parse(dats[1], CultureInfo.InvariantCulture);
                         break;
                     case 4:
                         this.Nrows = int.Parse(dats[1]);

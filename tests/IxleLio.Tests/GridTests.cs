@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using IxleLio.Classes;
 using Xunit;
@@ -19,8 +20,8 @@ namespace IxleLio.Tests
         public void ReadsEsriGrid()
         {
             Grid grid = read(
-                "NCOLS 3\nnrows\t2\nxllcorner 100\nyllcorner 200\ncellsize 10\nNODATA_value -9999\n" +
-                "1,\t-9999 3\n4 5\t6\n");
+                "NCOLS 3\nnrows\t2\nxllcorner 100\nyllcorner 200\ncellsize 10\nNODATA_value -9999\n\n" +
+                "1,\t-9999 3\n\n4 5\t6\n");
 
             Assert.True(grid.IsEsriGrid);
             Assert.False(grid.IsGrassGrid);
@@ -34,6 +35,23 @@ namespace IxleLio.Tests
             Assert.Equal(6, grid.Max);
             Assert.Equal(grid.Min, grid.DisplayMin);
             Assert.Equal(grid.Max, grid.DisplayMax);
+
+            // Without the NODATA_value line the default -9999 applies; dots stay decimal points
+            // under a culture that writes decimal commas.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                grid = read("ncols 2\nnrows 1\nxllcorner 0.5\nyllcorner 0\ncellsize 1\n-9999 2.5\n");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.True(grid.IsEsriGrid);
+            Assert.Equal(2.5, grid.Xrucorner);
+            Assert.Equal(2.5, grid.Datas[1, 0]);
+            Assert.Equal(2.5, grid.Min);
         }
 
         [Fact]
