@@ -201,7 +201,7 @@ namespace IxleLio.Classes
             };
 
             // Keys must appear in this exact order. Any other order counts as no header.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < heads.Length; i++)
             {
                 string[] datas = split(lines[i]);
                 // Keys are compared without regard to case, so "NCOLS" and "ncols" both match.
@@ -261,7 +261,7 @@ namespace IxleLio.Classes
                 "cols",
             };
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < heads.Length; i++)
             {
                 string[] dats = split(lines[i]);
                 if (dats[0].ToUpper() != heads[i].ToUpper())
