@@ -314,8 +314,7 @@ namespace IxleLio.Classes
                 // "  "を" "に置き換えを繰り返して、１つのスペースに収める
                 str = str.Replace("  ", " ");
             }
-            string[] datas = str.Split(' ');
-            return datas;
+            return str.Split(' ');
         }
     }
 }
